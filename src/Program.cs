@@ -57,8 +57,8 @@ namespace MBSTR {
 
                         for(int i = 0; i < 8; i++) {
                             // Packs two characters per register: "AB" gives 256*65+66 = 16706.
-                            // Characters above 0xFF produce values past 16 bits.
-                            writeValue[i] = ((256 * (int)txReg[2*i]) + txReg[(2*i) + 1]);
+                            // A character above 0xFF keeps only its low byte, as RD reads it.
+                            writeValue[i] = ((256 * (txReg[2*i] & 0xFF)) + (txReg[(2*i) + 1] & 0xFF));
                         }
                         modbusClient.WriteMultipleRegisters(0, writeValue);
                     } else {
